@@ -1,0 +1,9 @@
+namespace Jaldatia.Totem.Core.Helpers
+{
+    public enum ModalType
+    {
+        Default,
+        Small,
+        Large
+    }
+}

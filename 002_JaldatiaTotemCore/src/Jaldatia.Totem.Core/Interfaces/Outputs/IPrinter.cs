@@ -1,0 +1,14 @@
+using Jaldatia.Totem.Core.DataTransferObjects;
+
+namespace Jaldatia.Totem.Core.Interfaces.Outputs
+{
+    public interface IPrinter
+    {
+        string PrintTickets(DataVisor dataVisor, string idInsert);
+        string PrintTicketsFirst(DataVisor dataViso);
+        string PrintVoucher(string voucher, DataVisor dataVisor);
+        void PrintQR(ValidaQRDto dto, string token, string _image);
+        void PrintReportService(ReportServiceDto reporte);
+        string PrintVoucherPeru(PinPadPeruDto dto);
+    }
+}

@@ -1,0 +1,59 @@
+using Jaldatia.Totem.Core.DataTransferObjects;
+using Jaldatia.Totem.Data.Entities;
+using System.Configuration;
+using System.Linq;
+
+namespace Jaldatia.Totem.Core.ModelMappers.WebServices
+{
+    public class AdicionalesMapper
+    {
+        #region ToDto
+        internal static AdicionalesDto ToDto(Adicional service)
+        {
+            var UrlImage = ConfigurationManager.AppSettings["UrlImages"];
+
+            return new AdicionalesDto()
+            {
+                idextra = service.IdAdicional,
+                nombre = service.Nombre,
+                descripcion = service.Descripcion,
+                precio = service.Precio,
+                stock = service.Stock,
+                imagen = UrlImage + service.Imagen
+            };
+        }
+
+        internal static System.Collections.Generic.List<AdicionalesDto> ToDto(System.Collections.Generic.List<Adicional> service)
+        {
+            return service.Select(ToDto).ToList();
+        }
+
+        #endregion
+
+        #region ToEntity
+
+        internal static Adicional ToEntity(AdicionalesDto dto)
+        {
+            var UrlImage = ConfigurationManager.AppSettings["UrlImages"];
+
+            string nameImage = dto.imagen.Any() ? dto.imagen.Replace(UrlImage, "") : "";
+
+            return new Adicional
+            {
+                IdAdicional = dto.idextra,
+                Nombre = dto.nombre,
+                Descripcion = dto.descripcion,
+                Precio = dto.precio,
+                Stock = dto.stock,
+                Imagen = nameImage
+            };
+        }
+
+        internal static System.Collections.Generic.List<Adicional> ToEntity(System.Collections.Generic.List<AdicionalesDto> dto)
+        {
+            return dto.Select(ToEntity).ToList();
+        }
+
+        #endregion
+    }
+}
