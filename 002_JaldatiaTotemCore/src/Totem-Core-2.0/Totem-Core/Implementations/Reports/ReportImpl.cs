@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using Jaldatia.Totem.Core.DataTransferObjects;
-using Jaldatia.Totem.Core.Extentions.Reports;
 using Jaldatia.Totem.Core.Interfaces.Reports;
 using Jaldatia.Totem.Resources.Core;
 using Jaldatia.Totem.Web.Models;
