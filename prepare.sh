@@ -1,10 +1,15 @@
 #!/usr/bin/env bash
-# Installs what the site and its tests need, builds them and starts the services they use.
+# Installs what the site and its tests need, builds them and starts the services they use:
+# CUPS with a PDF queue and the services stand-in (stubs/services) on 127.0.0.1:5080.
 # Sourced by test.sh and start.sh.
 set -euo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+export JALDATIA_PRINTER_DIR="${JALDATIA_PRINTER_DIR:-/tmp/jaldatia-printer}"
+export JALDATIA_SERVICES_STATE="${JALDATIA_SERVICES_STATE:-/tmp/jaldatia-services/transacciones.json}"
+RUN_DIR="${RUN_DIR:-/tmp/jaldatia-run}"
+mkdir -p "$RUN_DIR" "$JALDATIA_PRINTER_DIR"
 
-PACKAGES="mono-complete"
+PACKAGES="mono-complete curl cups cups-client printer-driver-cups-pdf ghostscript"
 missing=""
 for p in $PACKAGES; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
 if [ -n "$missing" ]; then
@@ -13,3 +18,16 @@ if [ -n "$missing" ]; then
 fi
 
 dotnet build "$ROOT/Tests/Jaldatia.Totem.Tests/Jaldatia.Totem.Tests.csproj" -nologo -v q
+dotnet build "$ROOT/stubs/services/index.csproj" -c Release -nologo -v q
+
+# CUPS: PrintDocument prints to the default queue, a PDF printer
+pgrep -x cupsd >/dev/null || cupsd
+for i in $(seq 30); do lpstat -r >/dev/null 2>&1 && break; sleep 1; done
+lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
+lpadmin -d PDF
+
+# The services stand-in, started anew (with an empty record when SERVICES_FRESH=1)
+pkill -x index 2>/dev/null && sleep 1 || true
+[ "${SERVICES_FRESH:-0}" = 1 ] && rm -f "$JALDATIA_SERVICES_STATE"
+nohup "$ROOT/stubs/services/bin/Release/net10.0/index" >"$RUN_DIR/services.log" 2>&1 &
+for i in $(seq 30); do curl -sf http://127.0.0.1:5080/api/soporte/1 >/dev/null && break; sleep 1; done

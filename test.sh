@@ -2,7 +2,7 @@
 # Builds everything, prepares the services the tests use and runs the xunit tests under Mono.
 set -euo pipefail
 ROOT="$(cd "$(dirname "$0")" && pwd)"
-. "$ROOT/prepare.sh"
+SERVICES_FRESH=1 . "$ROOT/prepare.sh"
 
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 WORK="$(mktemp -d)"

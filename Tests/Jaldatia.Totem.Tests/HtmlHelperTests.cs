@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
 using Jaldatia.Totem.Core.Helpers;
@@ -6,8 +8,17 @@ using Xunit;
 
 namespace Jaldatia.Totem.Tests
 {
-    public class HtmlHelperTests
+    public class HtmlHelperTests : IDisposable
     {
+        // Under Mono, System.Web takes ConfigurationManager over when it encodes HTML: give it back to the other tests.
+        private static readonly FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+        private readonly object config = configSystem.GetValue(null);
+
+        public void Dispose()
+        {
+            configSystem.SetValue(null, config);
+        }
+
         public class Filtro
         {
             public DateTime Fecha { get; set; }
@@ -16,7 +27,7 @@ namespace Jaldatia.Totem.Tests
         private static HtmlHelper<Filtro> Html()
         {
             var datos = new ViewDataDictionary<Filtro>(new Filtro { Fecha = new DateTime(2026, 12, 11) });
-            var contexto = new ViewContext { ViewData = datos, HttpContext = new HttpContextWrapper(new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(null))) };
+            var contexto = new ViewContext { ViewData = datos, HttpContext = new TestSettings.Contexto("") };
             return new HtmlHelper<Filtro>(contexto, new ViewPage { ViewData = datos });
         }
 

@@ -103,7 +103,7 @@ namespace Npgsql.EntityFrameworkStandIn
                     return "SELECT " + Columns(project.Projection) + " FROM " + From(project.Input);
                 case DbExpressionKind.Limit:
                     var limit = (DbLimitExpression)e;
-                    return "SELECT * FROM (" + Relation(limit.Argument) + ") AS " + Quote("Limit" + ++aliases)
+                    return "SELECT * FROM (" + Relation(limit.Argument) + ") AS " + Quote("limit_input" + ++aliases)
                         + " LIMIT " + Scalar(limit.Limit);
                 default:
                     throw Unsupported(e.ExpressionKind.ToString());
@@ -178,7 +178,7 @@ namespace Npgsql.EntityFrameworkStandIn
             return "(" + Scalar(binary.Left) + op + Scalar(binary.Right) + ")";
         }
 
-        // Canonical functions only: date parts, the current time and string Contains.
+        // Canonical functions only: date parts, the current time and string Contains / IndexOf.
         private string Function(DbFunctionExpression f)
         {
             var args = f.Arguments.Select(Scalar).ToList();
@@ -196,6 +196,8 @@ namespace Npgsql.EntityFrameworkStandIn
                         return "LOCALTIMESTAMP";
                     case "Contains":
                         return "(strpos(" + args[0] + ", " + args[1] + ") > 0)";
+                    case "IndexOf": // IndexOf(target, text): 1-based, 0 when absent, as strpos(text, target)
+                        return "strpos(" + args[1] + ", " + args[0] + ")";
                 }
             }
 

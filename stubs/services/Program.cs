@@ -59,7 +59,7 @@ JsonArray Copy(JsonArray a, Action<JsonObject>? edit = null) =>
 // ---- Jaldatia cloud API (UrlServices = http://127.0.0.1:5080/api/) ----
 app.MapGet("/api/configuracion/{mac}/{version?}", (string mac, string? version) =>
 {
-    var t = Arr(data, "totems").FirstOrDefault(t => string.Equals(Str(t?["mac"]), mac.Trim(), StringComparison.OrdinalIgnoreCase));
+    var t = Arr(data, "totems").FirstOrDefault(x => string.Equals(Str(x?["mac"]), mac.Trim(), StringComparison.OrdinalIgnoreCase));
     return t == null ? Text("[\"\"]") : Json(t["config"]!.DeepClone());
 });
 
@@ -263,7 +263,7 @@ static long Num(JsonNode? n)
 
 // A cart line: quantity x (unit price + its extras).
 static long LineTotal(JsonObject p) =>
-    Num(p["quantity"]) * (Num(p["price"]) + (p["extra"] as JsonArray)?.Sum(e => Num(e?["precio"])) ?? 0);
+    Num(p["quantity"]) * (Num(p["price"]) + ((p["extra"] as JsonArray)?.Sum(e => Num(e?["precio"])) ?? 0));
 
 static string Brand(string marca) => marca.Trim().ToUpperInvariant() switch
 {
