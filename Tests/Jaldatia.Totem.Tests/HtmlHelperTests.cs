@@ -1,6 +1,4 @@
 using System;
-using System.Configuration;
-using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
 using Jaldatia.Totem.Core.Helpers;
@@ -8,15 +6,11 @@ using Xunit;
 
 namespace Jaldatia.Totem.Tests
 {
-    public class HtmlHelperTests : IDisposable
+    public class HtmlHelperTests
     {
-        // Under Mono, System.Web takes ConfigurationManager over when it encodes HTML: give it back to the other tests.
-        private static readonly FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-        private readonly object config = configSystem.GetValue(null);
-
-        public void Dispose()
+        public HtmlHelperTests()
         {
-            configSystem.SetValue(null, config);
+            TestPrinter.Clear();
         }
 
         public class Filtro

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using Jaldatia.Totem.Core.DataTransferObjects;
+using Jaldatia.Totem.Data.Entities;
 using Jaldatia.Totem.Web.Controllers;
 using Jaldatia.Totem.Web.Models;
 using Xunit;
@@ -59,8 +60,14 @@ namespace Jaldatia.Totem.Tests
         }
 
         [Fact]
-        public void VisorWithAnUnknownMacCannotStart()
+        public void VisorWithAnUnknownMacAndAnEmptyCacheCannotStart()
         {
+            using (var local = new LocalEntities())
+            {
+                local.InitialConfig.RemoveRange(local.InitialConfig);
+                local.SaveChanges();
+            }
+
             var ex = Assert.Throws<Exception>(() => Totem("00-00-00-00-00-00").Visor());
             Assert.Equal("No se puede iniciar la App.", ex.Message);
         }

@@ -290,7 +290,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
 
                             foreach (var item in diff)
                             {
-                                var imagesFolder = Path.GetDirectoryName("C:/inetpub/wwwroot/Jaldatia.Totem.Web/Content/Totem/Images/");
+                                var imagesFolder = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory + "/Content/Totem/Images/");
                                 var path = Path.Combine(imagesFolder, item);
                                 if (!IsInsideFolder(imagesFolder, path))
                                 {

@@ -26,7 +26,7 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
             try
             {
                 var pingSender = new Ping();
-                const string host = "google.com";
+                var host = ConfigurationManager.AppSettings["PingHost"] ?? "google.com";
                 var buffer = new byte[32];
                 var timeout = 1000;
                 var pingOptions = new PingOptions();
