@@ -1,8 +1,13 @@
 #!/usr/bin/env bash
-# Builds everything, prepares the services the tests use and runs the xunit tests under Mono.
+# Builds everything, prepares the services the tests use, serves the site and runs the xunit tests under Mono.
 set -euo pipefail
 ROOT="$(cd "$(dirname "$0")" && pwd)"
 SERVICES_FRESH=1 . "$ROOT/prepare.sh"
+
+# Serve the site for the tests over HTTP; stop it and the services stand-in afterwards
+trap '"$ROOT/serve.sh" stop; pkill -x index || true' EXIT
+"$ROOT/serve.sh" stop
+"$ROOT/serve.sh"
 
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 WORK="$(mktemp -d)"

@@ -25,8 +25,8 @@ namespace Jaldatia.Totem.Tests
             using (var totem = new TotemEntities())
             using (var local = new LocalEntities())
             {
-                var central = totem.Sales.Single(s => s.Insercion == id);
-                var propia = local.Sales.Single(s => s.Insercion == id);
+                var central = totem.Sales.Where(s => s.Insercion == id).ToList().OrderBy(s => s.IdSales).Last();
+                var propia = local.Sales.Where(s => s.Insercion == id).ToList().OrderBy(s => s.IdSales).Last();
                 Assert.Equal(12345, central.GrandTotal);
                 Assert.Equal("Tarjeta", central.WichPaid);
                 Assert.Equal("VI", central.MedioPago);

@@ -490,7 +490,7 @@ namespace Jaldatia.Totem.Web.Controllers
                 }
             }
 
-            image.Save("C:/");
+            image.Save("C:/Temp/cafe.png", System.Drawing.Imaging.ImageFormat.Png);
         }
 
         #endregion

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="Jaldatia.Totem.Web.MvcApplication" %>
