@@ -10,7 +10,7 @@ namespace Jaldatia.Totem.Tests
     {
         public HtmlHelperTests()
         {
-            TestPrinter.Clear();
+            TestSettings.KeepConfiguration();
         }
 
         public class Filtro

@@ -1,11 +1,6 @@
 using System;
 using System.IO;
-using System.Configuration;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Web;
-using System.Web.Configuration;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -18,13 +13,7 @@ namespace Jaldatia.Totem.Tests
 
         static TestPrinter()
         {
-            // Under Mono, System.Web takes ConfigurationManager over once it starts (EF and HTML encoding start it):
-            // start it here and give the tests' own configuration back.
-            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-            var config = configSystem.GetValue(null);
-            RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
-            RuntimeHelpers.RunClassConstructor(typeof(WebConfigurationManager).TypeHandle);
-            configSystem.SetValue(null, config);
+            TestSettings.KeepConfiguration();
             Environment.SetEnvironmentVariable("JALDATIA_PRINTER_DIR", Folder);
         }
 

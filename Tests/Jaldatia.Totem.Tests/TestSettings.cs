@@ -1,9 +1,12 @@
-using System.Reflection;
 using System;
 using System.Collections;
 using System.Collections.Specialized;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Newtonsoft.Json.Linq;
@@ -14,6 +17,24 @@ namespace Jaldatia.Totem.Tests
     // and reads the services stand-in's record of the transactions it received.
     public static class TestSettings
     {
+        private static bool configurationKept;
+
+        // Under Mono, System.Web takes ConfigurationManager over once it starts (EF and HTML encoding start it):
+        // start it once, before the tests reach it, and give the tests' own configuration back.
+        public static void KeepConfiguration()
+        {
+            if (configurationKept)
+            {
+                return;
+            }
+            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            var config = configSystem.GetValue(null);
+            RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
+            RuntimeHelpers.RunClassConstructor(typeof(WebConfigurationManager).TypeHandle);
+            configSystem.SetValue(null, config);
+            configurationKept = true;
+        }
+
         public static T Set<T>(T target, string field, object value)
         {
             typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
