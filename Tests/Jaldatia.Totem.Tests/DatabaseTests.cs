@@ -36,6 +36,29 @@ namespace Jaldatia.Totem.Tests
         }
 
         [Fact]
+        public void SaleIsKeptLocallyWhenTheCentralDatabaseFails()
+        {
+            var insercion = DateTime.Now.Ticks.ToString();
+            using (var totem = new TotemEntities())
+            {
+                totem.Database.ExecuteSqlCommand("ALTER TABLE sales RENAME TO sales_fuera");
+                try
+                {
+                    new ServiceImpl().UpdateSales(KioskTests.Venta("CHILE", 4000, "1", "10"), "654321", insercion, "VI");
+                }
+                finally
+                {
+                    totem.Database.ExecuteSqlCommand("ALTER TABLE sales_fuera RENAME TO sales");
+                }
+            }
+
+            using (var local = new LocalEntities())
+            {
+                Assert.Equal("654321", local.Sales.Single(s => s.Insercion == insercion).Transaccion);
+            }
+        }
+
+        [Fact]
         public void GetSalesValuesListsTodaysSalesWithAnInsertionId()
         {
             var service = new ServiceImpl();
@@ -71,6 +94,8 @@ namespace Jaldatia.Totem.Tests
             var offline = TestSettings.Set(new ServiceImpl(), "urlServices", "http://127.0.0.1:9/api/");
 
             Assert.Equal(config.id_totem, offline.GetInitialConfig(KioskTests.MacChile).id_totem);
+            Assert.Equal("1", config.anticipa);
+            Assert.Equal("1", offline.GetInitialConfig(KioskTests.MacChile).qr);
             Assert.Equal(categorias.Select(c => c.nombre), offline.GetCategories(10).Select(c => c.nombre));
             Assert.Equal(productos.Select(p => p.nombre).OrderBy(n => n), offline.GetProduct(10, 1).Select(p => p.nombre).OrderBy(n => n));
             Assert.Equal(extras.Select(e => e.imagen).OrderBy(n => n), offline.GetExtras(10).Select(e => e.imagen).OrderBy(n => n));

@@ -93,6 +93,36 @@ namespace Jaldatia.Totem.Tests
             Assert.Equal(printFirst == 1, TestPrinter.Lines().Contains("             TICKET DE CANJE"));
         }
 
+        [Fact]
+        public void PinPadChileWithoutPrintFirstReportsOnlyPrintErrors()
+        {
+            var sinPinPad = Venta("CHILE", 11500, "1", "10");
+            sinPinPad.PrintFirst = 0;
+            var sinCodigo = Venta("CHILE", 11500, "1", "10");
+            sinCodigo.PrintFirst = 0;
+            sinCodigo.CodigoValidacion = null;
+
+            var impreso = Result(TestSettings.Set(Totem(), "isPinPad", false).PinPadChile(sinPinPad));
+            var noImpreso = Result(Totem().PinPadChile(sinCodigo));
+
+            Assert.True(impreso.Ok, (string)impreso.Data);
+            Assert.False(noImpreso.Ok);
+            Assert.Equal("No se ha configurado el código de validación.", noImpreso.Data);
+        }
+
+        [Fact]
+        public void CashSalesWithoutACardResultAreSent()
+        {
+            var service = new Core.Implementations.WebServices.ServiceImpl();
+            var chile = Venta("CHILE", 3000, "1", "10");
+            chile.IsCash = true;
+            var peru = Venta("PERU", 1550, "2", "20");
+            peru.IsCash = true;
+
+            Assert.NotNull(service.SendTransactionsChile(chile, null).id_transaccion);
+            Assert.NotNull(service.SendTransactionsPeru(peru, null).id_transaccion);
+        }
+
         [Theory]
         [InlineData("VisaNet")]
         [InlineData("ProcesosMC")]

@@ -1,4 +1,5 @@
 using System.Linq;
+using Jaldatia.Totem.Core.DataTransferObjects;
 using Jaldatia.Totem.Core.Implementations.Outputs;
 using Jaldatia.Totem.Core.Implementations.PinPad;
 using Xunit;
@@ -57,20 +58,33 @@ namespace Jaldatia.Totem.Tests
         }
 
         [Fact]
-        public void PrinterThatCannotBeWrittenReportsItsError()
+        public void TicketsPrintWithoutAVoucherImage()
         {
+            var venta = PinPadChileTests.Venta(11500);
+            venta.TicketImage = null;
+
+            Assert.Null(new PrinterImpl().PrintTickets(venta, "1001"));
+        }
+
+        [Fact]
+        public void PrinterThatCannotBeWrittenReportsItsErrorAndPrintsOnceItCan()
+        {
+            var impresora = new PrinterImpl();
             var carpeta = System.Environment.GetEnvironmentVariable("JALDATIA_PRINTER_DIR");
             System.Environment.SetEnvironmentVariable("JALDATIA_PRINTER_DIR", "/proc/no-printer");
             try
             {
-                var error = new PrinterImpl().PrintTicketsFirst(PinPadChileTests.Venta(11500));
+                var error = impresora.PrintTicketsFirst(PinPadChileTests.Venta(11500));
 
                 Assert.Equal("Error de Impresión", error);
+                Assert.ThrowsAny<System.Exception>(() => impresora.PrintReportService(new ReportServiceDto()));
             }
             finally
             {
                 System.Environment.SetEnvironmentVariable("JALDATIA_PRINTER_DIR", carpeta);
             }
+
+            Assert.Null(impresora.PrintTicketsFirst(PinPadChileTests.Venta(11500)));
         }
     }
 }

@@ -247,7 +247,15 @@ namespace Jaldatia.Totem.Web.Controllers
             using (WebClient webClient = new WebClient())
             {
 
-                var response = webClient.DownloadString(url);
+                string response;
+                try
+                {
+                    response = webClient.DownloadString(url);
+                }
+                catch (WebException)
+                {
+                    return Json(false, JsonRequestBehavior.AllowGet);
+                }
 
                 if (response.Contains("[\"OK\"]"))
                 {

@@ -371,13 +371,13 @@ namespace Jaldatia.Totem.Web.Controllers
 
                     if (isPrinter)
                     {
-                        _print.PrintTickets(dataVisor, transaccion.id_transaccion);
+                        dataVisor.ErrorLog = _print.PrintTickets(dataVisor, transaccion.id_transaccion);
                         if (pinPad.response != null)
                         {
                             var voucher = _print.PrintVoucher(pinPad.response, dataVisor);
-                            dataVisor.ErrorLog = voucher;
+                            dataVisor.ErrorLog = dataVisor.ErrorLog ?? voucher;
                         }
-                        if (dataVisor.ErrorLog != "") { result.Ok = false; }
+                        if (!string.IsNullOrEmpty(dataVisor.ErrorLog) && dataVisor.ErrorLog != "0") { result.Ok = false; }
                     }
                 }
 
@@ -474,23 +474,24 @@ namespace Jaldatia.Totem.Web.Controllers
         public void Transparency()
         {
             var fileName = "C:/Temp/cafe.jpg";
-            var image = new Bitmap(fileName);
-
-            image.MakeTransparent();
-
-            for (var i = 0; i < image.Width; i++)
+            using (var image = new Bitmap(fileName))
             {
-                for (var j = 0; j < image.Height; j++)
+                image.MakeTransparent();
+
+                for (var i = 0; i < image.Width; i++)
                 {
-                    var color = image.GetPixel(i, j);
-                    if (color.R >= 220 && color.G >= 220 && color.B >= 220)
+                    for (var j = 0; j < image.Height; j++)
                     {
-                        image.SetPixel(i, j, Color.Transparent);
+                        var color = image.GetPixel(i, j);
+                        if (color.R >= 220 && color.G >= 220 && color.B >= 220)
+                        {
+                            image.SetPixel(i, j, Color.Transparent);
+                        }
                     }
                 }
-            }
 
-            image.Save("C:/Temp/cafe.png", System.Drawing.Imaging.ImageFormat.Png);
+                image.Save("C:/Temp/cafe.png", System.Drawing.Imaging.ImageFormat.Png);
+            }
         }
 
         #endregion

@@ -113,7 +113,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
         /// <returns>The <see cref="InitialConfigDto" />.</returns>
         public InitialConfigDto GetInitialConfig(string mac)
         {
-            var config = new InitialConfigDto();
+            InitialConfigDto config = null;
 
             var macList = this.GetMacAddress();
             try
@@ -138,10 +138,11 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
                             config = JsonConvert.DeserializeObject<InitialConfigDto>(json);
                             break;
                         }
-                        else
-                        {
-                            throw new Exception("No se ha Configurado la MAC del Tótem.");
-                        }
+                    }
+
+                    if (config == null)
+                    {
+                        throw new Exception("No se ha Configurado la MAC del Tótem.");
                     }
 
                     var entity = InitialConfigMapper.ToEntity(config);
@@ -565,7 +566,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
 
                 if (enumerable.FirstOrDefault() != null)
                 {
-                    if (sortDirection == "desc")
+                    if (sortDirection == "asc")
                     {
                         enumerable = enumerable.OrderBy(orderby);
                     }
@@ -595,8 +596,11 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
                      token,
                      idProductor);
 
-                var json = new WebClient().DownloadString(validaQRParams);
-                return JsonConvert.DeserializeObject<ValidaQRDto>(json);
+                using (var wc = new WebClientTimeout(10000))
+                {
+                    var json = wc.DownloadString(validaQRParams);
+                    return JsonConvert.DeserializeObject<ValidaQRDto>(json);
+                }
             }
             catch (Exception ex)
             {
@@ -628,8 +632,11 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
                     idProductor,
                     idTotem);
 
-                var json = new WebClient().DownloadString(confirmarParams);
-                return JsonConvert.DeserializeObject<ConfirmaQRDto>(json);
+                using (var wc = new WebClientTimeout(10000))
+                {
+                    var json = wc.DownloadString(confirmarParams);
+                    return JsonConvert.DeserializeObject<ConfirmaQRDto>(json);
+                }
             }
             catch (Exception ex)
             {
@@ -772,7 +779,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
             catch (Exception ex)
             {
                 result.ErrorLog = ex.Message;
-                if (pinPad.codigo_autorizacion != null)
+                if (pinPad?.codigo_autorizacion != null)
                 {
                     this._report.WriteLog(" ", " ");
                     this._report.WriteLog("Exception => SendTransactions => ", ex.Message);
@@ -885,10 +892,21 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
             {
                 if (this._report.IsInternet())
                 {
-                    using (var totem = new TotemEntities())
+                    try
                     {
-                        totem.Sales.Add(entity);
-                        totem.SaveChanges();
+                        using (var totem = new TotemEntities())
+                        {
+                            totem.Sales.Add(entity);
+                            totem.SaveChanges();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        this._report.WriteLog("ServiceImpl => UpdateSales => ", ex.Message);
+                        if (ex.InnerException != null)
+                        {
+                            this._report.WriteLog("ServiceImpl => UpdateSales => ", ex.InnerException.Message);
+                        }
                     }
                 }
                 if (this.isLocal)

@@ -36,7 +36,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
         {
             var UrlImage = ConfigurationManager.AppSettings["UrlImages"];
 
-            string nameImage = dto.imagen.Any() ? dto.imagen.Replace(UrlImage, "") : "";
+            string nameImage = !string.IsNullOrEmpty(dto.imagen) ? dto.imagen.Replace(UrlImage, "") : "";
 
             return new Adicional
             {

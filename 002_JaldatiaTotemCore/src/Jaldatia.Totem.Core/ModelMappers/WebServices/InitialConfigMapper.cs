@@ -22,6 +22,8 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
                 solicitar_rut = service.SolicitarRut,
                 permite_factura = service.PermiteFactura,
                 print_first = service.PrintFirst,
+                anticipa = service.Anticipa,
+                qr = service.Qr,
                 codigo_comercio_interno = service.CodigoComercioInterno,
                 nombre_organizador = service.NombreOrganizador,
                 nombre_usuario = service.NombreUsuario,

@@ -41,7 +41,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
                 descripcion = service.Descripcion.ToLower(),
                 precio = service.Precio.ToString(),
                 idcategoria = service.IdCategoria,
-                imagen = service.Imagen.Any() ? urlImage + "/" + service.Imagen : (urlImage + "sin_imagen.png"),
+                imagen = service.Imagen.Any() ? urlImage + "/" + service.Imagen : (urlImage + "/sin_imagen.png"),
                 productos_asociados = service.Extras
             };
         }

@@ -27,7 +27,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
                 totem = dataVisor?.IdTotem,
                 wich_pay = dataVisor.IsCash ? "Efectivo" : "Tarjeta",
                 monto = dataVisor?.Total.ToString(),
-                codigo_comercio = pinPad.codigo_comercio != null ? pinPad.codigo_comercio.Remove(0, 4) : null,
+                codigo_comercio = pinPad?.codigo_comercio != null ? pinPad.codigo_comercio.Remove(0, 4) : null,
                 codigo_comercio_interno = dataVisor?.CodigoComercio
             };
         }
@@ -42,8 +42,8 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
                 codigo_autorizacion = pinPad?.IdAutorizacion,
                 transaccion = pinPad?.IdOperacion,
                 ultimos_cuatro_digitos = pinPad?.NumeroTarjeta,
-                hora = pinPad.FechaAutorizacion != null ? FormatoHora(pinPad.FechaAutorizacion) : null,
-                fecha = pinPad.FechaAutorizacion != null ? FormatoFecha(pinPad.FechaAutorizacion) : null,
+                hora = pinPad?.FechaAutorizacion != null ? FormatoHora(pinPad.FechaAutorizacion) : null,
+                fecha = pinPad?.FechaAutorizacion != null ? FormatoFecha(pinPad.FechaAutorizacion) : null,
                 productora = dataVisor?.IdProductor,
                 totem = dataVisor?.IdTotem,
                 wich_pay = dataVisor.IsCash ? "Efectivo" : "Tarjeta",

@@ -147,7 +147,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                 headImage = Image.FromStream(qr);
             }
 
-            e.Graphics.DrawImage(headImage, 0, 0, 280, 60);/*Imagen con Numero de Ticket*/
+            if (headImage != null) { e.Graphics.DrawImage(headImage, 0, 0, 280, 60); }/*Imagen con Numero de Ticket*/
             e.Graphics.DrawString("FECHA: " + DateTime.Now.ToShortDateString(), new Font("Agency FB", 10),
                                                                    Brushes.Black, 0f, 80f);
             e.Graphics.DrawString("HORA: " + DateTime.Now.ToString("HH:mm:ss"), new Font("Agency FB", 10),
@@ -399,6 +399,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
             catch (Exception ex)
             {
                 TMPrinter.CloseComm(ref sMessage);
+                sMessage = ex.Message;
                 _report.WriteLog("PrinterImpl => PrintVoucher => ", ex.Message);
                 if (ex.InnerException != null) { _report.WriteLog("PrinterImpl => PrintVoucher => ", ex.InnerException.Message); }
             }
@@ -466,6 +467,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                     bRet = TMPrinter.SendBuffertoPrt(ref sMessage);
                     if (!bRet)
                     {
+                        TMPrinter.CloseComm(ref sMessage);
                         throw new Exception(sMessage);
                     }
                 }
@@ -551,7 +553,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                 {
                     TMPrinter.CloseComm(ref sMessage);
                     TMPrinter.ResetPrinter(ref sMessage);
-                    TMPrinter = null;
+                    TMPrinter = new EscPOSPrinter.EPSONTMPrinter.EscPOSPrinter();
                 }
                 catch
                 {
@@ -617,6 +619,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
             }
             catch (Exception ex)
             {
+                TMPrinter.CloseComm(ref sMessage);
                 throw new Exception(ex.Message);
 
             }

@@ -62,8 +62,8 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
                     {
                         message = sReader.ReadToEnd();
                     }
-                    var responseErrorDto = JsonConvert.DeserializeObject<PosErrorResponse>(message);
-                    posResponse.ErrorLog = responseErrorDto.message;
+                    var responseErrorDto = message.StartsWith("{") ? JsonConvert.DeserializeObject<PosErrorResponse>(message) : null;
+                    posResponse.ErrorLog = responseErrorDto?.message ?? "Error al conectarse a la interfaz.";
                 }
                 else
                 {

@@ -49,7 +49,15 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
                 var url = $"{urlServicePeru}/{token}/monto/{dataVisor.Total}";
                 using (var client = new WebClientTimeout())
                 {
-                    Key = client.DownloadString(url).Replace("\"", string.Empty);
+                    try
+                    {
+                        Key = client.DownloadString(url).Replace("\"", string.Empty);
+                    }
+                    catch
+                    {
+                        _visaNet.PinpadClose();
+                        throw;
+                    }
                 }
                 Thread.Sleep(500);
 
@@ -216,7 +224,11 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
             if (0 != Caja.SetField("ecr_currency_code", "604"))
                 Result = "Error al setear variable";
 
-            if (0 != Caja.SendTran())
+            if (Result.Length != 0)
+            {
+                dto.Estado = Result;
+            }
+            else if (0 != Caja.SendTran())
             {
                 Result = Caja.Error;
                 dto.Estado = Result;

@@ -25,13 +25,15 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
         {
             try
             {
-                var pingSender = new Ping();
-                var host = ConfigurationManager.AppSettings["PingHost"] ?? "google.com";
-                var buffer = new byte[32];
-                var timeout = 1000;
-                var pingOptions = new PingOptions();
-                var reply = pingSender.Send(host, timeout, buffer, pingOptions);
-                return reply != null && (reply.Status == IPStatus.Success || reply.Status == IPStatus.TimedOut);
+                using (var pingSender = new Ping())
+                {
+                    var host = ConfigurationManager.AppSettings["PingHost"] ?? "google.com";
+                    var buffer = new byte[32];
+                    var timeout = 1000;
+                    var pingOptions = new PingOptions();
+                    var reply = pingSender.Send(host, timeout, buffer, pingOptions);
+                    return reply != null && (reply.Status == IPStatus.Success || reply.Status == IPStatus.TimedOut);
+                }
             }
             catch (Exception)
             {
@@ -118,13 +120,14 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
             try
             {
                 var urlService = urlServices + LabelServices.Cierre + IdTotem.ToString() + "/" + fechaService;
-                var wc = new WebClientTimeout(20000);
-
-                var resultValue = wc.DownloadString(urlService);
-
-                if (!resultValue.Contains("[\"\"]"))
+                using (var wc = new WebClientTimeout(20000))
                 {
-                    reportService = JsonConvert.DeserializeObject<ReportServiceDto>(resultValue);
+                    var resultValue = wc.DownloadString(urlService);
+
+                    if (!resultValue.Contains("[\"\"]"))
+                    {
+                        reportService = JsonConvert.DeserializeObject<ReportServiceDto>(resultValue);
+                    }
                 }
             }
             catch (Exception exc)
@@ -145,14 +148,14 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
             try
             {
                 var urlService = urlServices + LabelServices.Ventas + idProductor.ToString()+"/"+idTotem.ToString();
-
-                var wc = new WebClientTimeout(20000);
-
-                var resultValue = wc.DownloadString(urlService);
-
-                if (!resultValue.Contains("[\"\"]"))
+                using (var wc = new WebClientTimeout(20000))
                 {
-                    reportMail = JsonConvert.DeserializeObject<List<VentasDto>>(resultValue);
+                    var resultValue = wc.DownloadString(urlService);
+
+                    if (!resultValue.Contains("[\"\"]"))
+                    {
+                        reportMail = JsonConvert.DeserializeObject<List<VentasDto>>(resultValue);
+                    }
                 }
             }
             catch (Exception exc)
@@ -167,25 +170,27 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
         }
         public string CheckSpeed()
         {
-            var client = new WebClient();
-            var speeds = new double[50];
-            try
+            using (var client = new WebClient())
             {
-                for (var i = 0; i < 50; i++)
+                var speeds = new double[50];
+                try
                 {
-                    var x = 261;
-                    var startTime = DateTime.Now;
-                    var response = client.DownloadString("https://ajax.googleapis.com/ajax/libs/jquery/1.8.3/jquery.js");
-                    var endTime = DateTime.Now;
-                    speeds[i] = Math.Round(x / (endTime - startTime).TotalSeconds);
+                    for (var i = 0; i < 50; i++)
+                    {
+                        var x = 261;
+                        var startTime = DateTime.Now;
+                        var response = client.DownloadString("https://ajax.googleapis.com/ajax/libs/jquery/1.8.3/jquery.js");
+                        var endTime = DateTime.Now;
+                        speeds[i] = Math.Round(x / (endTime - startTime).TotalSeconds);
+                    }
                 }
-            }
-            catch
-            {
-                return "Velocidad Aproximada: 0 KB/s";
-            }
+                catch
+                {
+                    return "Velocidad Aproximada: 0 KB/s";
+                }
 
-            return $"Velocidad Aproximada: {speeds.Average()}KB/s";
+                return $"Velocidad Aproximada: {speeds.Average()}KB/s";
+            }
         }
 
 
@@ -195,7 +200,7 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
             {
                 var start = strSource.IndexOf(strStart, 0) + strStart.Length;
                 var end = strSource.IndexOf(strEnd, start);
-                return strSource.Substring(start, end - start);
+                return end < 0 ? "" : strSource.Substring(start, end - start);
             }
             return "";
         }
