@@ -93,9 +93,10 @@ namespace Jaldatia.Totem.Tests
 
             var offline = TestSettings.Set(new ServiceImpl(), "urlServices", "http://127.0.0.1:9/api/");
 
-            Assert.Equal(config.id_totem, offline.GetInitialConfig(KioskTests.MacChile).id_totem);
+            var offlineConfig = offline.GetInitialConfig(KioskTests.MacChile);
+            Assert.Equal(config.id_totem, offlineConfig.id_totem);
             Assert.Equal("1", config.anticipa);
-            Assert.Equal("1", offline.GetInitialConfig(KioskTests.MacChile).qr);
+            Assert.Equal("1", offlineConfig.qr);
             Assert.Equal(categorias.Select(c => c.nombre), offline.GetCategories(10).Select(c => c.nombre));
             Assert.Equal(productos.Select(p => p.nombre).OrderBy(n => n), offline.GetProduct(10, 1).Select(p => p.nombre).OrderBy(n => n));
             Assert.Equal(extras.Select(e => e.imagen).OrderBy(n => n), offline.GetExtras(10).Select(e => e.imagen).OrderBy(n => n));
