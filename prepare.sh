@@ -26,7 +26,7 @@ for i in $(seq 30); do pg_isready -q -h 127.0.0.1 && break; sleep 1; done
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
 for db in jaldatia_local jaldatia_totem; do
   su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='$db'\"" | grep -q 1 || su postgres -c "createdb $db"
-  PGPASSWORD=postgres PGOPTIONS=--client-min-messages=warning psql -h 127.0.0.1 -U postgres -v ON_ERROR_STOP=1 -q -d "$db" -f "$ROOT/003_Entities/src/Jaldatia.Totem.Data/Model/schema.sql"
+  PGPASSWORD=postgres PGOPTIONS=--client-min-messages=warning psql -h 127.0.0.1 -U postgres -v ON_ERROR_STOP=1 -q -d "$db" -f "$ROOT/src/Jaldatia.Totem.Data/Model/schema.sql"
 done
 
 # CUPS: PrintDocument prints to the default queue, a PDF printer

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Serves the site (001_Controllers/src/Jaldatia.Totem.Web, built beforehand) on http://127.0.0.1:8080/:
+# Serves the site (src/Jaldatia.Totem.Web, built beforehand) on http://127.0.0.1:8080/:
 # nginx (config of its own) -> fastcgi-mono-server4 on 127.0.0.1:9000. Idempotent: if the site already
 # answers, it does nothing. Both run in the background; logs and pids in $JALDATIA_SERVE_DIR
 # (default /tmp/jaldatia-serve), which is also the fastcgi server's working directory: under Mono the
@@ -7,7 +7,7 @@
 # Stop with: ./serve.sh stop
 set -euo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
-SITE="$ROOT/001_Controllers/src/Jaldatia.Totem.Web"
+SITE="$ROOT/src/Jaldatia.Totem.Web"
 RUN="${JALDATIA_SERVE_DIR:-/tmp/jaldatia-serve}"
 URL="http://127.0.0.1:8080/"
 mkdir -p "$RUN/C:/Temp"
