@@ -105,16 +105,16 @@ namespace Jaldatia.Totem.Web.Controllers
 
         public JsonResult ForMorris(int idProductor, int idTotem)
         {
-            List<DayTotalVM> g1 = _report.MonthlySalesByDate_forCharts(DateTime.Today.Year, DateTime.Today.Month, idProductor, idTotem);
-            object[][] g2 = g1.Select(i => new object[] { i.Day.ToString(), i.Total }).ToArray();
-            return Json(g2, JsonRequestBehavior.AllowGet);
+            List<DayTotalVM> ventasDia = _report.MonthlySalesByDate_forCharts(DateTime.Today.Year, DateTime.Today.Month, idProductor, idTotem);
+            object[][] datos = ventasDia.Select(i => new object[] { i.Day.ToString(), i.Total }).ToArray();
+            return Json(datos, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult ForMorris2(int idProductor, int idTotem)
         {
-            List<MonthTotalVM> g1 = _report.YearlySalesByMonth_forCharts(idProductor, idTotem);
-            object[][] g2 = g1.Select(i => new object[] { i.GrandTotal }).ToArray();
-            return Json(g2, JsonRequestBehavior.AllowGet);
+            List<MonthTotalVM> ventasMes = _report.YearlySalesByMonth_forCharts(idProductor, idTotem);
+            object[][] datos = ventasMes.Select(i => new object[] { i.GrandTotal }).ToArray();
+            return Json(datos, JsonRequestBehavior.AllowGet);
         }
 
         

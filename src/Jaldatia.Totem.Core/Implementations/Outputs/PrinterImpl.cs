@@ -270,11 +270,11 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
             }
             TMPrinter.setDoubleWidth(1, ref sMessage);
 
-            List<string> vis2 = new List<string>();
-            vis2.Add("  " + resumen);
-            vis2.Add("  " + nombre);
-            vis2.Add("  " + descripcion);
-            foreach (var dr in vis2)
+            List<string> detalle = new List<string>();
+            detalle.Add("  " + resumen);
+            detalle.Add("  " + nombre);
+            detalle.Add("  " + descripcion);
+            foreach (var dr in detalle)
             {
                 TMPrinter.WriteLine(dr, ref sMessage);
             }
@@ -326,7 +326,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
 
             try
             {
-                string line36 = string.Empty;
+                string linea = string.Empty;
 
                 if (sresponse == null && dataVisor.ErrorLog != "0")
                 {
@@ -341,23 +341,23 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                           + "         GRACIAS POR SU COMPRA           ACEPTO PAGAR SEGUN CONTRATO CON EMISOR ";
                 }
 
-                string[] vaux = sresponse.Split('|');
+                string[] campos = sresponse.Split('|');
 
-                for (i = 0; i < vaux[15].Length - 1; i += 40)
+                for (i = 0; i < campos[15].Length - 1; i += 40)
                 {
-                    line36 = vaux[15].Substring(i, 40);
-                    if (line36.Substring(0, 6) == "TOTAL:")
+                    linea = campos[15].Substring(i, 40);
+                    if (linea.Substring(0, 6) == "TOTAL:")
                     {
-                        line36 = line36.Replace("$000.000.00", "$          ");
-                        line36 = line36.Replace("$000.000.0", "$         ");
-                        line36 = line36.Replace("$000.000.", "$        ");
-                        line36 = line36.Replace("$000.00", "$      ");
-                        line36 = line36.Replace("$000.0", "$     ");
-                        line36 = line36.Replace("$000.", "$    ");
-                        line36 = line36.Replace("$00", "$  ");
-                        line36 = line36.Replace("$0", "$ ");
+                        linea = linea.Replace("$000.000.00", "$          ");
+                        linea = linea.Replace("$000.000.0", "$         ");
+                        linea = linea.Replace("$000.000.", "$        ");
+                        linea = linea.Replace("$000.00", "$      ");
+                        linea = linea.Replace("$000.0", "$     ");
+                        linea = linea.Replace("$000.", "$    ");
+                        linea = linea.Replace("$00", "$  ");
+                        linea = linea.Replace("$0", "$ ");
                     }
-                    ReadVoucherTmp = ReadVoucherTmp + line36 + "^";
+                    ReadVoucherTmp = ReadVoucherTmp + linea + "^";
                     continue;
                 }
 

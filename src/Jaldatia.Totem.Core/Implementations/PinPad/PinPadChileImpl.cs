@@ -137,19 +137,19 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
                         throw new Exception(estado);
                 }
 
-                string[] _responses = sresponse.Split('|');
-                string codigoAutorizacion = _responses[5];
-                string comprobante = _responses[4];
-                string cuenta = _responses[11];
-                string fechaContable = _responses[10];
-                string horaTBK = _responses[14];
-                string fechaTBK = _responses[13];
-                string marca = _responses[12];
-                string tipo = _responses[9];
+                string[] responses = sresponse.Split('|');
+                string codigoAutorizacion = responses[5];
+                string comprobante = responses[4];
+                string cuenta = responses[11];
+                string fechaContable = responses[10];
+                string horaTBK = responses[14];
+                string fechaTBK = responses[13];
+                string marca = responses[12];
+                string tipo = responses[9];
                 string transaccion = dataVisor.FacturaNo.ToString();
-                string transaccionTbk = _responses[8];
-                string ultimosCuatroDigitos = _responses[7];
-                string iCodigoComercio = _responses[2];
+                string transaccionTbk = responses[8];
+                string ultimosCuatroDigitos = responses[7];
+                string codigoComercio = responses[2];
 
                 return new PinPadChileDto
                 {
@@ -166,7 +166,7 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
                     ultimos_cuatro_digitos = ultimosCuatroDigitos,
                     monto = dataVisor.Total,
                     productos = dataVisor.CartDto,
-                    codigo_comercio = iCodigoComercio,
+                    codigo_comercio = codigoComercio,
                     hora_tbk = horaTBK,
                     fecha_tbk = fechaTBK
                 };

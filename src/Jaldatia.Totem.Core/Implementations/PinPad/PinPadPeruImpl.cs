@@ -205,32 +205,32 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
             var Result = "";
 
             //call to dispatch interface
-            Caja Caja = new Caja();
-            Caja.Clear();
+            Caja caja = new Caja();
+            caja.Clear();
 
             //set pedestal aplicacion
-            if (0 != Caja.SetField("ecr_aplicacion", "POS"))
+            if (0 != caja.SetField("ecr_aplicacion", "POS"))
                 Result = "Error al setear variable";
 
             //set pedestal transaccion
-            if (0 != Caja.SetField("ecr_transaccion", "01"))
+            if (0 != caja.SetField("ecr_transaccion", "01"))
                 Result = "Error al setear variable";
 
             //set pedestal amount
-            if (0 != Caja.SetField("ecr_amount", dataVisor.Total.ToString()))
+            if (0 != caja.SetField("ecr_amount", dataVisor.Total.ToString()))
                 Result = "Error al setear variable";
 
             //set pedestal currency_code
-            if (0 != Caja.SetField("ecr_currency_code", "604"))
+            if (0 != caja.SetField("ecr_currency_code", "604"))
                 Result = "Error al setear variable";
 
             if (Result.Length != 0)
             {
                 dto.Estado = Result;
             }
-            else if (0 != Caja.SendTran())
+            else if (0 != caja.SendTran())
             {
-                Result = Caja.Error;
+                Result = caja.Error;
                 dto.Estado = Result;
                 if (Result.Length == 0)
                 {
@@ -241,7 +241,7 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
             else
             {
                 //retorna parametro con codigo de error
-                if (0 != Caja.GetField("response_code", out Result))
+                if (0 != caja.GetField("response_code", out Result))
                 {
                     dto.Estado = "Sin código de respuesta.";
                 }
@@ -252,19 +252,19 @@ namespace Jaldatia.Totem.Core.Implementations.PinPad
                 }
 
                 // 01AUTORIZACION ACEPTADA
-                Caja.GetField("message", out Result);
+                caja.GetField("message", out Result);
                 dto.Mensaje = Result;
 
                 // MUESTRA EL CODE DE APROBACION
-                Caja.GetField("approval_code", out Result);
+                caja.GetField("approval_code", out Result);
                 dto.IdAutorizacion = Result;
 
                 // MUESTRA EL MONTO DEVUELTO
-                Caja.GetField("amount", out Result);
+                caja.GetField("amount", out Result);
                 dto.Importe = Result;
 
                 // MUESTRA EL VOUCHER
-                Caja.GetField("print_data", out Result);
+                caja.GetField("print_data", out Result);
                 dto.Response = Result;
             }
 

@@ -43,10 +43,8 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
 
         #region Test
 
-        public List<DayTotalVM> MonthlySalesByDate_forCharts(int yr, int mnt,int idProductor,int idTotem)
+        public List<DayTotalVM> MonthlySalesByDate_forCharts(int year, int month,int idProductor,int idTotem)
         {
-            var year = yr;
-            var month = mnt;
             var numDays = DateTime.DaysInMonth(year, month);
 
             IEnumerable<int> days = Enumerable.Range(1, numDays);
@@ -94,19 +92,19 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
                 }
             }
 
-            var filtrayEl = GetTotalSales(idProductor,idTotem)
+            var ventasAnio = GetTotalSales(idProductor,idTotem)
                 .Where(s => s.fecha.Date.Year >= _year && s.fecha.Date.Year < _toYear);
 
             var getResult = new List<MonthTotalVM>();
             for (var i = 1; i < 13; i++)
             {
-                var seventyMonth = filtrayEl.Where(x => x.fecha.Date.Month == i).Sum(x => (long?)x.total);
+                var totalMes = ventasAnio.Where(x => x.fecha.Date.Month == i).Sum(x => (long?)x.total);
 
                 var objResult = new MonthTotalVM
                 {
                     Year = _year,
                     Month = i,
-                    GrandTotal = seventyMonth.GetValueOrDefault()
+                    GrandTotal = totalMes.GetValueOrDefault()
                 };
                 getResult.Add(objResult);
             }
@@ -114,12 +112,12 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
             return getResult.ToList();
 
         }
-        public ReportServiceDto GetReportService(int IdTotem, string fechaService)
+        public ReportServiceDto GetReportService(int idTotem, string fechaService)
         {
             var reportService = new ReportServiceDto();
             try
             {
-                var urlService = urlServices + LabelServices.Cierre + IdTotem.ToString() + "/" + fechaService;
+                var urlService = urlServices + LabelServices.Cierre + idTotem.ToString() + "/" + fechaService;
                 using (var wc = new WebClientTimeout(20000))
                 {
                     var resultValue = wc.DownloadString(urlService);
@@ -144,7 +142,7 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
 
         public List<VentasDto> GetTotalSales(int idProductor,int idTotem)
         {
-            var reportMail = new List<VentasDto>();
+            var ventas = new List<VentasDto>();
             try
             {
                 var urlService = urlServices + LabelServices.Ventas + idProductor.ToString()+"/"+idTotem.ToString();
@@ -154,7 +152,7 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
 
                     if (!resultValue.Contains("[\"\"]"))
                     {
-                        reportMail = JsonConvert.DeserializeObject<List<VentasDto>>(resultValue);
+                        ventas = JsonConvert.DeserializeObject<List<VentasDto>>(resultValue);
                     }
                 }
             }
@@ -166,7 +164,7 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
 
                 throw new Exception(exc.Message);
             }
-            return reportMail;
+            return ventas;
         }
         public string CheckSpeed()
         {
@@ -177,11 +175,11 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
                 {
                     for (var i = 0; i < 50; i++)
                     {
-                        var x = 261;
+                        var kilobytes = 261;
                         var startTime = DateTime.Now;
                         var response = client.DownloadString("https://ajax.googleapis.com/ajax/libs/jquery/1.8.3/jquery.js");
                         var endTime = DateTime.Now;
-                        speeds[i] = Math.Round(x / (endTime - startTime).TotalSeconds);
+                        speeds[i] = Math.Round(kilobytes / (endTime - startTime).TotalSeconds);
                     }
                 }
                 catch
@@ -232,15 +230,15 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
 
         public class WebClientTimeout : WebClient
         {
-            public int thetime;
-            public WebClientTimeout(int thetime)
+            public int timeout;
+            public WebClientTimeout(int timeout)
             {
-                this.thetime = thetime;
+                this.timeout = timeout;
             }
             protected override WebRequest GetWebRequest(Uri address)
             {
                 var request = base.GetWebRequest(address);
-                if (request != null) request.Timeout = thetime;
+                if (request != null) request.Timeout = timeout;
                 return request;
             }
         }

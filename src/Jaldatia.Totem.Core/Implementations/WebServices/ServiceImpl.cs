@@ -200,11 +200,11 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
         /// <summary>
         /// Gets the categories.
         /// </summary>
-        /// <param name="IdProductor">The id productor.</param>
+        /// <param name="idProductor">The id productor.</param>
         /// <returns>The <see cref="List{CategoryDto}" />.</returns>
-        public List<CategoryDto> GetCategories(int IdProductor)
+        public List<CategoryDto> GetCategories(int idProductor)
         {
-            var urlCategory = this.urlServices + LabelServices.Categorias + IdProductor.ToString();
+            var urlCategory = this.urlServices + LabelServices.Categorias + idProductor.ToString();
 
             try
             {
@@ -946,17 +946,17 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
         public class WebClientTimeout : WebClient
         {
             /// <summary>
-            /// The thetime.
+            /// The timeout.
             /// </summary>
-            public int thetime;
+            public int timeout;
 
             /// <summary>
             /// Initializes a new instance of the <see cref="WebClientTimeout"/> class.
             /// </summary>
-            /// <param name="thetime">The thetime.</param>
-            public WebClientTimeout(int thetime)
+            /// <param name="timeout">The timeout.</param>
+            public WebClientTimeout(int timeout)
             {
-                this.thetime = thetime;
+                this.timeout = timeout;
             }
 
             /// <summary>
@@ -967,7 +967,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
             protected override WebRequest GetWebRequest(Uri address)
             {
                 var rq = base.GetWebRequest(address);
-                rq.Timeout = this.thetime;
+                rq.Timeout = this.timeout;
                 return rq;
             }
         }

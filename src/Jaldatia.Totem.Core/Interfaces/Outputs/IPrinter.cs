@@ -5,9 +5,9 @@ namespace Jaldatia.Totem.Core.Interfaces.Outputs
     public interface IPrinter
     {
         string PrintTickets(DataVisor dataVisor, string idInsert);
-        string PrintTicketsFirst(DataVisor dataViso);
+        string PrintTicketsFirst(DataVisor dataVisor);
         string PrintVoucher(string voucher, DataVisor dataVisor);
-        void PrintQR(ValidaQRDto dto, string token, string _image);
+        void PrintQR(ValidaQRDto dto, string token, string ticketImage);
         void PrintReportService(ReportServiceDto reporte);
         string PrintVoucherPeru(PinPadPeruDto dto);
     }

@@ -7,7 +7,7 @@ namespace Jaldatia.Totem.Core.Interfaces.Reports
     public interface IReport
     {
         bool IsInternet();
-        List<DayTotalVM> MonthlySalesByDate_forCharts(int yr, int mnt, int idProductor, int idTotem);
+        List<DayTotalVM> MonthlySalesByDate_forCharts(int year, int month, int idProductor, int idTotem);
         List<MonthTotalVM> YearlySalesByMonth_forCharts(int idProductor, int idTotem);
 
         ReportServiceDto GetReportService(int idTotem, string fechaService);

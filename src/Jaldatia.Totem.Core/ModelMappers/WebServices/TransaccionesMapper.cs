@@ -55,24 +55,22 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
 
         internal static string FormatoFecha(string fechaAutorizacion)
         {
-            var aa = fechaAutorizacion.Substring(0, 6);
-            var mm = aa.Substring(0, 2);
-            var dd = aa.Substring(2, 2);
-            var yy = aa.Substring(4, 2);
+            var fecha = fechaAutorizacion.Substring(0, 6);
+            var yy = fecha.Substring(0, 2);
+            var mm = fecha.Substring(2, 2);
+            var dd = fecha.Substring(4, 2);
 
-            var final = yy + dd + mm;
-            return final;
+            return dd + mm + yy;
         }
 
         internal static string FormatoHora(string horaAutorizacion)
         {
-            var hh = horaAutorizacion.Substring(6, 6);
-            var mm = hh.Substring(0, 2);
-            var ss = hh.Substring(2, 2);
-            var xx = hh.Substring(4, 2);
+            var hora = horaAutorizacion.Substring(6, 6);
+            var hh = hora.Substring(0, 2);
+            var mm = hora.Substring(2, 2);
+            var ss = hora.Substring(4, 2);
 
-            var final = mm + ss + xx;
-            return final;
+            return hh + mm + ss;
         }
 
         internal static Transacciones ForEntityParaguay(DataVisor dataVisor, PinPadParaguayDto pinPad, DataRucDto ruc)
