@@ -1,7 +1,6 @@
 namespace Jaldatia.Totem.Core.Helpers
 {
-    public class
-ButtonSetting
+    public class ButtonSetting
     {
         public string Url { get; set; }
         public string ModalId { get; set; }

@@ -136,16 +136,15 @@ namespace Jaldatia.Totem.Web.Controllers
 
             try
             {
-                System.Diagnostics.Process[] chromeInstances = System.Diagnostics.Process.GetProcessesByName("chrome");
-                foreach (System.Diagnostics.Process proc in chromeInstances)
+                Process[] chromeInstances = Process.GetProcessesByName("chrome");
+                foreach (Process proc in chromeInstances)
                 {
                     proc.Kill();
                 }
             }
             catch (Exception e)
             {
-                var msg = e.Message;
-                _report.WriteLog("CloseAllTabs", " => " + msg );
+                _report.WriteLog("CloseAllTabs", " => " + e.Message);
             }
 
             
@@ -351,7 +350,7 @@ namespace Jaldatia.Totem.Web.Controllers
             var count = result.Count();
 
             var values = result.Skip(filter.iDisplayStart).Take(filter.iDisplayLength);
-            var data = values.Select(a => new { a.idproducto, a.nombre, a.descripcion, precio = isDecimal == true ? (moneda + " "  + (Convert.ToDecimal(a.precio) / 100).ToString(formato)): (moneda + " " + Convert.ToDecimal(a.precio).ToString(formato)), a.idcategoria, a.imagen });
+            var data = values.Select(a => new { a.idproducto, a.nombre, a.descripcion, precio = isDecimal ? (moneda + " "  + (Convert.ToDecimal(a.precio) / 100).ToString(formato)): (moneda + " " + Convert.ToDecimal(a.precio).ToString(formato)), a.idcategoria, a.imagen });
             return Json(new { sEcho = filter.sEcho, iTotalRecords = count, iTotalDisplayRecords = result.Count(), aaData = data }, JsonRequestBehavior.AllowGet);
         }
 
@@ -371,7 +370,7 @@ namespace Jaldatia.Totem.Web.Controllers
             var count = result.Count();
 
             var values = result.Skip(filter.iDisplayStart).Take(filter.iDisplayLength);
-            var data = values.Select(a => new { a.IdSales, Date = a.Date.ToString("dd'/'MM'/'yyyy' - 'HH:mm:ss"), a.IdTransaccion, a.Qty, GrandTotal = isDecimal==true? ( moneda + " "+ (Convert.ToDecimal(a.GrandTotal) / 100).ToString(formato)): (moneda + " " + Convert.ToDecimal(a.GrandTotal).ToString(formato)), a.WichPaid, a.ErrorLog });
+            var data = values.Select(a => new { a.IdSales, Date = a.Date.ToString("dd'/'MM'/'yyyy' - 'HH:mm:ss"), a.IdTransaccion, a.Qty, GrandTotal = isDecimal? ( moneda + " "+ (Convert.ToDecimal(a.GrandTotal) / 100).ToString(formato)): (moneda + " " + Convert.ToDecimal(a.GrandTotal).ToString(formato)), a.WichPaid, a.ErrorLog });
             return Json(new { sEcho = filter.sEcho, iTotalRecords = count, iTotalDisplayRecords = result.Count(), aaData = data }, JsonRequestBehavior.AllowGet);
         }
     }

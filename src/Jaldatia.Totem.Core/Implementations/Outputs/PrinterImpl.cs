@@ -87,7 +87,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                                 if (dataVisor.CodigoValidacion == LabelPrinter.CodigoBarras)
                                 {/*Crea código de barra o QR*/
                                     i++;
-                                    String data = System.Convert.ToString(idInsert + System.Convert.ToString(i)).PadRight(12, '0');
+                                    String data = (idInsert + i).PadRight(12, '0');
                                     codeImage = generadorCodigoBarras.Encode(TYPE.CODE128,
                                       data, Color.Black, Color.Transparent);/*Codigo Barra Super Mercado*/
                                 }
@@ -114,7 +114,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                             if (dataVisor.CodigoValidacion == LabelPrinter.CodigoBarras)
                             {/*Crea código de barra o QR*/
                                 i++;
-                                String data = System.Convert.ToString(idInsert + System.Convert.ToString(i)).PadRight(12, '0');
+                                String data = (idInsert + i).PadRight(12, '0');
                                 codeImage = generadorCodigoBarras.Encode(TYPE.CODE128,
                                   data, Color.Black, Color.Transparent);/*Codigo Barra Super Mercado*/
                             }
@@ -155,7 +155,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
             e.Graphics.DrawString("ID COMPRA: " + idTransaccion, new Font("Arial", 10),
                                                Brushes.Black, 60f, 110f);
 
-            if (tipoVoucher == "2")
+            if (tipoVoucher == LabelPrinter.TicketGeneral)
             {
                 e.Graphics.DrawString(nombre, new Font("Arial", 10),/*Nombre del ticket y Servicio*/
                               Brushes.Black, 20f, 150f);
@@ -240,7 +240,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
 
         public void ActionPrint(string errorLog, string resumen, string nombre, string descripcion)
         {
-            bRet = (TMPrinter.InitPrinter(0, "5", ref sMessage));
+            bRet = TMPrinter.InitPrinter(0, "5", ref sMessage);
 
             if (!bRet)
             {
@@ -358,10 +358,9 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                         linea = linea.Replace("$0", "$ ");
                     }
                     ReadVoucherTmp = ReadVoucherTmp + linea + "^";
-                    continue;
                 }
 
-                bRet = (TMPrinter.InitPrinter(0, "5", ref sMessage));
+                bRet = TMPrinter.InitPrinter(0, "5", ref sMessage);
 
                 if (!bRet)
                 {
@@ -461,7 +460,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                     TMPrinter.setEmphasizedMode(0, ref sMessage);
                     for (int e = 0; e < responseOut.Count(); e++)
                     {
-                        TMPrinter.WriteLine(responseOut[e].ToString(), ref sMessage);
+                        TMPrinter.WriteLine(responseOut[e], ref sMessage);
                     }
                     TMPrinter.CutPaper(1, 5, ref sMessage);
                     bRet = TMPrinter.SendBuffertoPrt(ref sMessage);
@@ -545,7 +544,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
             string sMessage = "";
             int total = 0;
             TMPrinter.ResetPrinter(ref sMessage);
-            bRet = (TMPrinter.InitPrinter(0, "5", ref sMessage));
+            bRet = TMPrinter.InitPrinter(0, "5", ref sMessage);
 
             if (!bRet)
             {
@@ -579,20 +578,20 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                 reporteImpresion.Add("FECHA INICIO PERIODO:                " + reporte.fechaInicio);
                 reporteImpresion.Add("FECHA CIERRE PERIODO:                " + reporte.fechaCierre);
                 reporteImpresion.Add("");
-                reporteImpresion.Add("CANTIDAD DE TRANSACCIONES:           " + reporte.cantidad.ToString().PadLeft(19));
+                reporteImpresion.Add("CANTIDAD DE TRANSACCIONES:           " + reporte.cantidad.PadLeft(19));
                 reporteImpresion.Add("TOTAL:                               " + (reporte.moneda + " " + reporte.total).PadLeft(19));
 
                 reporteImpresion.Add("--------------------------------------------------------");
                 reporteImpresion.Add("");
-                reporteImpresion.Add(("DEBITO").PadRight(30) + reporte.cantidad_debito.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_debito).PadLeft(20));
-                reporteImpresion.Add(("VISA").PadRight(30) + reporte.cantidad_credito_vi.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_vi).PadLeft(20));
-                reporteImpresion.Add(("AMEX").PadRight(30) + reporte.cantidad_credito_ax.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_ax).PadLeft(20));
-                reporteImpresion.Add(("DINERS").PadRight(30) + reporte.cantidad_credito_dn.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_dn).PadLeft(20));
-                reporteImpresion.Add(("MASTERCARD").PadRight(30) + reporte.cantidad_credito_mc.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_mc).PadLeft(20));
-                reporteImpresion.Add(("OTRAS").PadRight(30) + reporte.cantidad_credito_otras.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_otras).PadLeft(20));
+                reporteImpresion.Add("DEBITO".PadRight(30) + reporte.cantidad_debito.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_debito).PadLeft(20));
+                reporteImpresion.Add("VISA".PadRight(30) + reporte.cantidad_credito_vi.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_vi).PadLeft(20));
+                reporteImpresion.Add("AMEX".PadRight(30) + reporte.cantidad_credito_ax.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_ax).PadLeft(20));
+                reporteImpresion.Add("DINERS".PadRight(30) + reporte.cantidad_credito_dn.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_dn).PadLeft(20));
+                reporteImpresion.Add("MASTERCARD".PadRight(30) + reporte.cantidad_credito_mc.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_mc).PadLeft(20));
+                reporteImpresion.Add("OTRAS".PadRight(30) + reporte.cantidad_credito_otras.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total_credito_otras).PadLeft(20));
                 reporteImpresion.Add("--------------------------------------------------------");
 
-                reporteImpresion.Add(("TOTAL CAPTURAS").PadRight(30) + reporte.cantidad.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total).PadLeft(20));
+                reporteImpresion.Add("TOTAL CAPTURAS".PadRight(30) + reporte.cantidad.PadLeft(3, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total).PadLeft(20));
 
                 reporteImpresion.Add("");
                 reporteImpresion.Add("                 DETALLE DE PRODUCTOS");
@@ -608,13 +607,13 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
                     {
                         item.subtotal = Convert.ToInt32(subtotalOriginal) > 0 ? (Convert.ToDecimal(subtotalOriginal) / 100).ToString("F") : "0";
                     }
-                    reporteImpresion.Add(item.nombre.ToString().PadRight(30) + item.cantidad.ToString().PadLeft(4, '0').PadLeft(6) + (reporte.moneda + " " + item.subtotal).PadLeft(20));
+                    reporteImpresion.Add(item.nombre.PadRight(30) + item.cantidad.PadLeft(4, '0').PadLeft(6) + (reporte.moneda + " " + item.subtotal).PadLeft(20));
                     reporteImpresion.Add("--------------------------------------------------------");
 
                     total += Convert.ToInt32(item.cantidad);
                 }
 
-                reporteImpresion.Add(("TOTALES").PadRight(30) + total.ToString().PadLeft(4, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total).PadLeft(20));
+                reporteImpresion.Add("TOTALES".PadRight(30) + total.ToString().PadLeft(4, '0').PadLeft(6) + (reporte.moneda + " " + reporte.total).PadLeft(20));
                 reporteImpresion.Add("");
             }
             catch (Exception ex)
@@ -633,7 +632,7 @@ namespace Jaldatia.Totem.Core.Implementations.Outputs
 
                     for (int i = 0; i < reporteImpresion.Count(); i++)
                     {
-                        TMPrinter.WriteLine(reporteImpresion[i].ToString(), ref sMessage);
+                        TMPrinter.WriteLine(reporteImpresion[i], ref sMessage);
                     }
                     TMPrinter.CutPaper(1, 5, ref sMessage);
                     bRet = TMPrinter.SendBuffertoPrt(ref sMessage);

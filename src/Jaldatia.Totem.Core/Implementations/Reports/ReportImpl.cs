@@ -73,7 +73,7 @@ namespace Jaldatia.Totem.Core.Implementations.Reports
         }
         public List<MonthTotalVM> YearlySalesByMonth_forCharts(int idProductor, int idTotem)
         {
-            var year = string.IsNullOrEmpty(Convert.ToString(DateTime.Today.Year)) ? (int?)null : Convert.ToInt32(Convert.ToString(DateTime.Today.Year));
+            var year = string.IsNullOrEmpty(Convert.ToString(DateTime.Today.Year)) ? (int?)null : DateTime.Today.Year;
 
             var _year = 0;
             var _toYear = 0;

@@ -728,7 +728,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
         /// </summary>
         public void RunBackend()
         {
-            if (System.Diagnostics.Process.GetProcessesByName(Path.GetFileNameWithoutExtension("index")).Length == 0)
+            if (System.Diagnostics.Process.GetProcessesByName("index").Length == 0)
             {
                 try
                 {
@@ -827,8 +827,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
 
                     var postParams = JsonConvert.SerializeObject(entity);
 
-                    var result = JsonConvert.DeserializeObject<TransaccionesResponseDto>(wc.UploadString(this.urlServices + LabelServices.Transaction, postParams));
-                    return result;
+                    return JsonConvert.DeserializeObject<TransaccionesResponseDto>(wc.UploadString(this.urlServices + LabelServices.Transaction, postParams));
                 }
             }
             catch (Exception ex)
@@ -862,8 +861,7 @@ namespace Jaldatia.Totem.Core.Implementations.WebServices
 
                     var postParams = JsonConvert.SerializeObject(entity);
 
-                    var result = JsonConvert.DeserializeObject<TransaccionesResponseDto>(wc.UploadString(this.urlServices + LabelServices.Transaction, postParams));
-                    return result;
+                    return JsonConvert.DeserializeObject<TransaccionesResponseDto>(wc.UploadString(this.urlServices + LabelServices.Transaction, postParams));
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,6 @@
 using Jaldatia.Totem.Core.DataTransferObjects;
 using Jaldatia.Totem.Data.Entities;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 
@@ -23,7 +24,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        internal static System.Collections.Generic.List<AdicionalesDto> ToDto(System.Collections.Generic.List<Adicional> service)
+        internal static List<AdicionalesDto> ToDto(List<Adicional> service)
         {
             return service.Select(ToDto).ToList();
         }
@@ -49,7 +50,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        internal static System.Collections.Generic.List<Adicional> ToEntity(System.Collections.Generic.List<AdicionalesDto> dto)
+        internal static List<Adicional> ToEntity(List<AdicionalesDto> dto)
         {
             return dto.Select(ToEntity).ToList();
         }

@@ -1,5 +1,6 @@
 using Jaldatia.Totem.Core.DataTransferObjects;
 using Jaldatia.Totem.Data.Entities;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Jaldatia.Totem.Core.ModelMappers.WebServices
@@ -17,7 +18,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        internal static System.Collections.Generic.List<CategoryDto> ToDto(System.Collections.Generic.List<Categoria> service)
+        internal static List<CategoryDto> ToDto(List<Categoria> service)
         {
             return service.Select(ToDto).ToList();
         }
@@ -35,7 +36,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        internal static System.Collections.Generic.List<Categoria> ToEntity(System.Collections.Generic.List<CategoryDto> dto)
+        internal static List<Categoria> ToEntity(List<CategoryDto> dto)
         {
             return dto.Select(ToEntity).ToList();
         }

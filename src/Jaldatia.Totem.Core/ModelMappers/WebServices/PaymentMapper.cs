@@ -1,5 +1,6 @@
 using Jaldatia.Totem.Core.DataTransferObjects;
 using Jaldatia.Totem.Data.Entities;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 
@@ -20,7 +21,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        internal static System.Collections.Generic.List<PaymentDto> ToDto(System.Collections.Generic.List<Payment> service)
+        internal static List<PaymentDto> ToDto(List<Payment> service)
         {
             return service.Select(ToDto).ToList();
         }
@@ -38,7 +39,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        internal static System.Collections.Generic.List<Payment> ToEntity(System.Collections.Generic.List<PaymentDto> dto)
+        internal static List<Payment> ToEntity(List<PaymentDto> dto)
         {
             return dto.Select(ToEntity).ToList();
         }

@@ -1,5 +1,6 @@
 using Jaldatia.Totem.Core.DataTransferObjects;
 using Jaldatia.Totem.Data.Entities;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 
@@ -25,7 +26,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        public static System.Collections.Generic.List<ProductoDto> ToDto(System.Collections.Generic.List<Producto> service)
+        public static List<ProductoDto> ToDto(List<Producto> service)
         {
             return service.Select(ToDto).ToList();
         }
@@ -46,7 +47,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        public static System.Collections.Generic.List<ProductoDto> ToInfoDto(System.Collections.Generic.List<Producto> service)
+        public static List<ProductoDto> ToInfoDto(List<Producto> service)
         {
             return service.Select(ToInfoDto).ToList();
         }
@@ -68,7 +69,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             };
         }
 
-        internal static System.Collections.Generic.List<Producto> ToEntity(System.Collections.Generic.List<ProductoDto> dto)
+        internal static List<Producto> ToEntity(List<ProductoDto> dto)
         {
             return dto.Select(ToEntity).ToList();
         }

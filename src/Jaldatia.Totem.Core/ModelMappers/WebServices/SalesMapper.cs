@@ -38,7 +38,7 @@ namespace Jaldatia.Totem.Core.ModelMappers.WebServices
             {
                 Date = System.DateTime.Now,
                 IdTotem = dataVisor.IdTotem,
-                GrandTotal = (long)dataVisor.Total,
+                GrandTotal = dataVisor.Total,
                 Transaccion = codigoAutorizacion,
                 Insercion = idInsert,
                 WichPaid = dataVisor.IsCash ? "Efectivo" : "Tarjeta",
